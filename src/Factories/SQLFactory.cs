@@ -17,7 +17,7 @@ namespace Songs.Factories
 
         public SQLFactory()
         {
-            ConnString = "SERVER=db.songs.example;Port=3306;DataBase=Songs;Uid=sa;Pwd=<password>;SSL Mode=None;Convert Zero Datetime=True;charset=utf8mb4;Connection Timeout=2;";
+            ConnString = Environment.GetEnvironmentVariable("SONGS_CONNECTION") ?? "SERVER=db.songs.example;Port=3306;DataBase=Songs;Uid=sa;Pwd=<password>;SSL Mode=None;Convert Zero Datetime=True;charset=utf8mb4;Connection Timeout=2;";
 
             Connection = new MySqlConnection(ConnString);
             try
