@@ -214,6 +214,7 @@ namespace Songs
                 txtProgress.Text = numSongs.ToString("N0") + " sange blev hentet og lagt i databasen...";
                 txtProgress.FontWeight = FontWeights.Bold;
                 txtProgress.Foreground = new SolidColorBrush(Colors.Green);
+                Global.Kunde.changesdato = DateTime.Now;
                 using (SangFactory mySangFactory = new SangFactory())
                 {
                     mySangFactory.GetSange();

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Songs.Factories;
 using Songs.Models;
+using SQLiteFactory = Songs.Factories.SQLiteFactory;
 
 namespace Songs
 {

@@ -139,6 +139,8 @@ namespace Songs.Factories
                             sang.tekst = (byte[])sqLiteFactory.Reader["tekst"];
                             if (sqLiteFactory.Reader["tekst2"] != DBNull.Value)
                                 sang.tekst2 = (byte[])sqLiteFactory.Reader["tekst2"];
+                            if (sqLiteFactory.Reader["flip"] != DBNull.Value)
+                                sang.flip = (int)sqLiteFactory.Reader["flip"];
                         }
                         
                         sang.sangOrder = (int)sqLiteFactory.Reader["sangOrder"];

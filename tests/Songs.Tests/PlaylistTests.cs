@@ -34,6 +34,7 @@ namespace Songs.Tests
             Assert.Equal(new[] { 7, 202, 201 }, songs.Select(S => S.sangID));
             Assert.Equal(new byte[] { 0xB2, 0xB2 }, songs[1].bytes);
             Assert.Equal(new byte[] { 0x0C }, songs[1].tekst2);
+            Assert.Equal(30, songs[1].flip);
 
             Global.presentPlaylist.navn = "Mandag";
             Global.presentPlaylist.changedato = DateTime.Now;
