@@ -200,6 +200,7 @@ namespace Songs
 
         void myWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Cancelled) return;
             if (e.Result is ErrorMessage)
             {
                 txtProgress.Text = "Noget gik galt - prøv igen...";

@@ -371,7 +371,7 @@ namespace Songs
                         mySQLiteData.AddParameter("password", Global.Kunde.password);
                         mySQLiteData.AddParameter("tilmeldt", Global.Kunde.tilmeldt);
                         mySQLiteData.AddParameter("lastpayment", Global.Kunde.lastpayment);
-                        mySQLiteData.AddParameter("IsEnabled", 1);
+                        mySQLiteData.SetParamValue("IsEnabled", 1);
                         mySQLiteData.AddParameter("abonnementer", Global.Kunde.abonnementer);
                         mySQLiteData.AddParameter("stamdatadato", Global.Kunde.stamdatadato);
                         mySQLiteData.AddParameter("changesdato", Global.Kunde.changesdato);
