@@ -29,8 +29,7 @@ namespace Songs
 
         private void btnBaggrund_Click(object sender, RoutedEventArgs e)
         {
-            StopPlaying();
-            Hide();
+            HideWithText();
             new RandomWindow().Show();
         }
 
@@ -56,15 +55,13 @@ namespace Songs
 
         private void btnPlaylister_Click(object sender, RoutedEventArgs e)
         {
-            StopPlaying();
-            Hide();
+            HideWithText();
             new PlaylistWindow(this).Show();
         }
 
         private void btnStamdata_Click(object sender, RoutedEventArgs e)
         {
-            StopPlaying();
-            Hide();
+            HideWithText();
             new AdminWindow().Show();
         }
 
@@ -101,9 +98,9 @@ namespace Songs
 
         private void Window_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (myPlayer != null)
+            if (myPlayer != null && IsVisible)
             {
-                myPlayer.TextWindow.Visibility = Visibility;
+                myPlayer.TextWindow.Show();
             }
         }
 
@@ -141,6 +138,14 @@ namespace Songs
         {
             selGrupper.ItemsSource = Global.Kunde.Grupper.Where(G => G.IsEnabled).ToList();
             selGrupper.SelectedIndex = 0;
+        }
+
+        // Another window takes over: stop playing, and hide with the text window until it calls back
+        private void HideWithText()
+        {
+            StopPlaying();
+            myPlayer.TextWindow.Hide();
+            Hide();
         }
 
         public void RefreshSange()

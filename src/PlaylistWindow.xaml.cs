@@ -39,7 +39,6 @@ namespace Songs
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            Owner.Show();
             Close();
         }
 
@@ -166,6 +165,7 @@ namespace Songs
         private void Window_Closed(object sender, EventArgs e)
         {
             myPlayer?.Stop();
+            Owner.Show();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -1,6 +1,5 @@
 // Stand-in for the IntegerUpDown of Extended.Wpf.Toolkit, which no package registry here serves:
-// a TextBox whose Value (int?) follows its Text, not below Minimum. Only the members Songs uses.
-using System;
+// a TextBox whose Value (int?) is its Text, kept from going below Minimum. Only the members Songs uses.
 using System.Windows.Controls;
 using System.Windows.Markup;
 
@@ -14,8 +13,17 @@ namespace Xceed.Wpf.Toolkit
 
         public int? Value
         {
-            get { return int.TryParse(Text, out int value) ? Math.Max(value, Minimum) : (int?)null; }
+            get { return int.TryParse(Text, out int value) ? value : (int?)null; }
             set { Text = value?.ToString(); }
+        }
+
+        protected override void OnTextChanged(TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            if (Value < Minimum)
+            {
+                Text = Minimum.ToString();
+            }
         }
     }
 }
