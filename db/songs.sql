@@ -17,7 +17,7 @@ CREATE TABLE kunder (
     email VARCHAR(100) NOT NULL UNIQUE,
     password VARCHAR(50) COLLATE utf8mb4_bin NOT NULL,
     tilmeldt DATETIME NOT NULL,
-    lastpayment DATETIME NOT NULL,
+    lastpayment DATETIME NULL,
     isenabled TINYINT(1) NOT NULL DEFAULT 1,
     abonnementer INT NOT NULL DEFAULT 1,
     stamdatadato DATETIME NOT NULL

@@ -275,7 +275,7 @@ namespace Songs
                     }
                 }
             }
-            if (tmpKunde.changes.changeCount == 0)
+            if (tmpKunde.changes != null && tmpKunde.changes.changeCount == 0)
             {
                 tmpKunde.changes = null;
             }
@@ -462,7 +462,8 @@ namespace Songs
                 if (MessageBox.Show("Passwords er ikke ens...", "Fejl!", MessageBoxButton.OK, MessageBoxImage.Hand) == MessageBoxResult.OK)
                 {
                     txtPassword.Clear();
-                    txtPassword2.Focus();
+                    txtPasswordClear.Clear();
+                    txtPassword.Focus();
                     return false;
                 }
             }

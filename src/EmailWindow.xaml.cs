@@ -112,7 +112,7 @@ namespace Songs
                 // emne
                 message.Subject = txtEmne.Text;
                 // tekst
-                message.Body = new TextPart(TextFormat.Html) { Text = txtMail.Text + "<br /><br />Sendt fra kunde nr. " + Global.Kunde.kundeID.ToString() + " - " + Global.Kunde.kundenavn };
+                message.Body = new TextPart(TextFormat.Html) { Text = System.Net.WebUtility.HtmlEncode(txtMail.Text).Replace(Environment.NewLine, "<br />") + "<br /><br />Sendt fra kunde nr. " + Global.Kunde.kundeID.ToString() + " - " + System.Net.WebUtility.HtmlEncode(Global.Kunde.kundenavn) };
 
                 using (var client = new SmtpClient())
                 {

@@ -84,8 +84,9 @@ namespace Songs
 
                 foreach (Gruppe theGroup in Global.Kunde.Grupper)
                 {
-                    if (e.Cancel)
+                    if (myWorker.CancellationPending)
                     {
+                        e.Cancel = true;
                         mySQLiteFactory.RollBackTransaction();
                         mySQLiteFactory.Dispose();
                         return;

@@ -98,6 +98,7 @@ namespace Songs
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             StopPlaying();
+            Clocktimer.Stop();
             System.Windows.Application.Current.MainWindow.Show();
             Close();
         }
@@ -184,6 +185,7 @@ namespace Songs
 
         private void prgBar_DragCompleted(object sender, DragCompletedEventArgs e)
         {
+            if (myWaveOut == null) { return; }
             myMp3Stream.CurrentTime = TimeSpan.FromSeconds(prgBar.Value);
             myWaveOut.Play();
             Positiontimer.Start();
@@ -197,6 +199,7 @@ namespace Songs
 
         private void prgBar_DragStarted(object sender, DragStartedEventArgs e)
         {
+            if (myWaveOut == null) { return; }
             myWaveOut.Pause();
             Positiontimer.Stop();
             Peaktimer.Stop();
@@ -435,6 +438,9 @@ namespace Songs
             // Blank time
             txtPlayed.Text = "00:00";
 
+            // No songs in the checked groups ?
+            if (mySange.Count == 0) { return; }
+
             // Random song
             int myIndex = new Random().Next(0, mySange.Count);
 
@@ -517,7 +523,7 @@ namespace Songs
             if (myMinuteindex < 10) { mySelectedMinute = "0" + myMinuteindex.ToString(); }
 
             // Set current time
-            selStartHours.SelectedIndex = myHours.IndexOf(DateTime.Now.Hour.ToString("00"));
+            selStartHours.SelectedIndex = myHours.IndexOf(DateTime.Now.AddMinutes((5 - myModulo) % 5).Hour.ToString("00"));
             selStartMinutes.SelectedIndex = myMinutes.IndexOf(mySelectedMinute);
 
             // Set end time
@@ -593,6 +599,7 @@ namespace Songs
                 Peakmeter.Value = 0;
 
                 // Stop playing
+                myWaveOut.PlaybackStopped -= OnPlaybackStopped;
                 myWaveOut.Stop();
 
                 // Dispose

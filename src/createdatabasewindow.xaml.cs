@@ -214,7 +214,7 @@ namespace Songs
 
                         // Now get the songs, grupper, ponr and admin-info...
                         int count = myDatabase.CountSongs();
-                        myWorker.ReportProgress(count, "Henter Sange...");
+                        myWorker.ReportProgress(7, count);
 
                         int take = 0;
                         int sumtake = 0;
@@ -241,8 +241,9 @@ namespace Songs
                         mySQLiteData.BeginTransaction();
                         foreach (Gruppe myGruppe in Global.Kunde.Grupper)
                         {
-                            if (e.Cancel == true)
+                            if (myWorker.CancellationPending == true)
                             {
+                                e.Cancel = true;
                                 RollBackTransaction(mySQLiteData);
                                 mySQLiteData.Dispose();
                                 return;
@@ -434,6 +435,10 @@ namespace Songs
                     txtProgress.Text = "Henter flere sange...";
                     txtHentet.Text = e.UserState.ToString();
                     break;
+                case 7:
+                    prgBar.Maximum = (int)e.UserState + 100;
+                    txtTotal.Text = "af " + e.UserState.ToString() + " sange";
+                    break;
                 default:
                     prgBar.Maximum = e.ProgressPercentage + 100;
                     txtHentet.Text = "0";
@@ -451,9 +456,10 @@ namespace Songs
                 DeleteDatabaseFile();
                 Application.Current.Shutdown();
             }
-            else if (e.Result is ErrorMessage)
+            else if (e.Error != null || e.Result is ErrorMessage)
             {
-                ErrorWindow errWindow = new ErrorWindow(e.Result as ErrorMessage);
+                ErrorWindow errWindow = new ErrorWindow(e.Error == null ? e.Result as ErrorMessage :
+                    new ErrorMessage() { Message = e.Error.Message, StackTrace = e.Error.StackTrace, Entity = "CreateDatabaseWindow", Function = "CreateDatabase", Date = DateTime.Now });
                 errWindow.ShowDialog();
                 DeleteDatabaseFile();
             }

@@ -195,7 +195,8 @@ namespace Songs.Factories
                     resu.email = sqlFactory.Reader["email"].ToString();
                     resu.password = sqlFactory.Reader["password"].ToString();
                     resu.tilmeldt = (DateTime)sqlFactory.Reader["tilmeldt"];
-                    resu.lastpayment = (DateTime)sqlFactory.Reader["lastpayment"];
+                    if (sqlFactory.Reader["lastpayment"] != DBNull.Value)
+                        resu.lastpayment = (DateTime)sqlFactory.Reader["lastpayment"];
                     resu.IsEnabled = Convert.ToBoolean(sqlFactory.Reader["IsEnabled"]);
                     resu.abonnementer = Convert.ToInt32(sqlFactory.Reader["abonnementer"]);
                     resu.stamdatadato = (DateTime)sqlFactory.Reader["stamdatadato"];
@@ -262,14 +263,15 @@ namespace Songs.Factories
 
                 if (sqlFactory.Reader.Read())
                 {
-                    Global.Kunde.lastpayment = Convert.ToDateTime(sqlFactory.Reader["lastpayment"]);
+                    if (sqlFactory.Reader["lastpayment"] != DBNull.Value)
+                        Global.Kunde.lastpayment = Convert.ToDateTime(sqlFactory.Reader["lastpayment"]);
                     Global.Kunde.IsEnabled = (bool)sqlFactory.Reader["isenabled"];
                 }
             }
         }
         public bool UpdateKunde(Kunde tmpKunde)
         {
-            var sqLiteFactory = new SQLiteFactory();
+            using var sqLiteFactory = new SQLiteFactory();
             using (var sqlFactory = new SQLFactory())
             {
                 try
@@ -365,8 +367,11 @@ namespace Songs.Factories
                         sqlFactory.SubmitChanges();
                     }
 
-                    sqlFactory.CommitTransaction();
-                    sqLiteFactory.CommitTransaction();
+                    if (!sqlFactory.CommitTransaction() || !sqLiteFactory.CommitTransaction())
+                    {
+                        this.Error = sqlFactory.Error ?? sqLiteFactory.Error;
+                        return false;
+                    }
 
                      return true;
                 }

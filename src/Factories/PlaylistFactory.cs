@@ -37,7 +37,8 @@ namespace Songs.Factories
                         sqLiteFactory.SubmitChanges();
                     }
 
-                    sqLiteFactory.CommitTransaction();
+                    if (!sqLiteFactory.CommitTransaction())
+                        this.Error = sqLiteFactory.Error;
                 }
                 catch (Exception ex)
                 {
@@ -62,7 +63,8 @@ namespace Songs.Factories
                     sqLiteFactory.SetCommandText($"DELETE FROM Playlists WHERE playlistID=@playlistID");
                     sqLiteFactory.SubmitChanges();
 
-                    sqLiteFactory.CommitTransaction();
+                    if (!sqLiteFactory.CommitTransaction())
+                        this.Error = sqLiteFactory.Error;
                 }
                 catch (Exception ex)
                 {
@@ -188,7 +190,8 @@ namespace Songs.Factories
                         sqLiteFactory.SubmitChanges();
                     }
 
-                    sqLiteFactory.CommitTransaction();
+                    if (!sqLiteFactory.CommitTransaction())
+                        this.Error = sqLiteFactory.Error;
                 }
                 catch (Exception ex)
                 {

@@ -17,14 +17,13 @@ namespace Songs.Factories
 
         public SQLFactory()
         {
-            ConnString = Environment.GetEnvironmentVariable("SONGS_CONNECTION") ?? "SERVER=db.songs.example;Port=3306;DataBase=Songs;Uid=sa;Pwd=<password>;SSL Mode=None;Convert Zero Datetime=True;charset=utf8mb4;Connection Timeout=2;";
+            ConnString = Environment.GetEnvironmentVariable("SONGS_CONNECTION") ?? "SERVER=db.songs.example;Port=3306;DataBase=Songs;Uid=sa;Pwd=<password>;SSL Mode=Required;Convert Zero Datetime=True;charset=utf8mb4;Connection Timeout=2;";
 
             Connection = new MySqlConnection(ConnString);
+            Command = new MySqlCommand(null, Connection);
             try
             {
                 Connection.Open();
-
-                Command = new MySqlCommand(null, Connection);
             }
             catch (System.Exception ex)
             {
@@ -53,7 +52,7 @@ namespace Songs.Factories
 
         public void RollBackTransaction()
         {
-            Command.Transaction.Rollback();
+            Command.Transaction?.Rollback();
         }
 
         public void SetCommandText(string theSQL)

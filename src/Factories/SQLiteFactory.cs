@@ -20,10 +20,10 @@ namespace Songs.Factories
         public SQLiteFactory()
         {
             Connection = new SQLiteConnection("Data Source=" + Global.DBFileName);
+            Command = Connection.CreateCommand();
             try
             {
                 Connection.Open();
-                Command = Connection.CreateCommand();
             }
             catch (System.Exception ex)
             {
@@ -93,6 +93,7 @@ namespace Songs.Factories
                 Reader.Close();
             }
             Reader = null;
+            Command?.Dispose();
 
             if (Connection != null && Connection.State == ConnectionState.Open)
             {
@@ -104,7 +105,7 @@ namespace Songs.Factories
 
         public void RollBackTransaction()
         {
-            Command.Transaction.Rollback();
+            Command.Transaction?.Rollback();
         }
 
         public void SetCommandText(string theSQL)

@@ -32,9 +32,7 @@ namespace Songs.Tests
         [Fact]
         public void LoginUser_GivesNullWhenTheServerCannotBeReached()
         {
-            string setting = Environment.GetEnvironmentVariable("SONGS_CONNECTION");
-            Environment.SetEnvironmentVariable("SONGS_CONNECTION", "Server=127.0.0.1;Port=1;Uid=songs;Connection Timeout=2;");
-            try
+            WithoutServer(() =>
             {
                 Global.Kunde = new Kunde();
                 using (var database = new DatabaseFactory())
@@ -43,11 +41,7 @@ namespace Songs.Tests
                 }
                 Assert.Null(Global.Kunde);
                 Assert.False(Global.IsOnline());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SONGS_CONNECTION", setting);
-            }
+            });
             Assert.True(Global.IsOnline());
         }
 

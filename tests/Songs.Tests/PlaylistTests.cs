@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Songs.Factories;
 using Songs.Models;
@@ -51,6 +52,27 @@ namespace Songs.Tests
             Assert.Empty(playlistFactory.GetPlaylists());
             Assert.Empty(playlistFactory.GetSongs(playlist.playlistID));
             Assert.Null(playlistFactory.Error);
+        }
+
+        [Fact]
+        public void Playlist_ThatCannotBeSaved_ReportsTheError()
+        {
+            Install("kor@test.example", "Hemmelig1");
+            string dbFileName = Global.DBFileName;
+            PlaylistFactory playlistFactory = new PlaylistFactory();
+            playlistFactory.CreateNewPlaylist();
+            Global.presentPlaylist.navn = "Søndag";
+
+            WhileLocked(playlistFactory.AddNewPlaylist);
+            Assert.Equal("CommitTransaction", playlistFactory.Error.Function);
+            Assert.Empty(playlistFactory.GetPlaylists());
+
+            // A database that cannot be opened
+            playlistFactory = new PlaylistFactory();
+            Global.DBFileName = Path.Combine(dbFileName + ".missing", "songs.db");
+            playlistFactory.AddNewPlaylist();
+            Global.DBFileName = dbFileName;
+            Assert.Equal("AddNewPlaylist", playlistFactory.Error.Function);
         }
     }
 }

@@ -88,6 +88,29 @@ namespace Songs.Tests
             theLocal.SubmitChanges();
         }
 
+        // Runs theAction while another connection reads the local database, so that a commit in it waits a second and finds it locked
+        protected static void WhileLocked(Action theAction)
+        {
+            string dbFileName = Global.DBFileName;
+            using (var reader = new SQLiteConnection("Data Source=" + dbFileName))
+            {
+                reader.Open();
+                using (var lockCommand = new SQLiteCommand("BEGIN; SELECT COUNT(*) FROM Admin;", reader)) lockCommand.ExecuteScalar();
+                Global.DBFileName = dbFileName + ";Default Timeout=1";
+                try { theAction(); }
+                finally { Global.DBFileName = dbFileName; }
+            }
+        }
+
+        // Runs theAction with SONGS_CONNECTION pointing at a port where no server answers
+        protected static void WithoutServer(Action theAction)
+        {
+            string setting = Environment.GetEnvironmentVariable("SONGS_CONNECTION");
+            Environment.SetEnvironmentVariable("SONGS_CONNECTION", "Server=127.0.0.1;Port=1;Uid=songs;Connection Timeout=2;");
+            try { theAction(); }
+            finally { Environment.SetEnvironmentVariable("SONGS_CONNECTION", setting); }
+        }
+
         protected static object Local(string theSQL)
         {
             using (var local = new SQLiteFactory())

@@ -69,6 +69,22 @@ namespace Songs.Tests
         }
 
         [Fact]
+        public void UpdateKunde_ThatCannotBeSaved_ReportsTheError()
+        {
+            Install("kor@test.example", "Hemmelig1");
+            Kunde tmpKunde = EditedKunde();
+            KundeFactory kundeFactory = new KundeFactory();
+
+            WhileLocked(() => Assert.False(kundeFactory.UpdateKunde(tmpKunde)));
+            Assert.Equal("CommitTransaction", kundeFactory.Error.Function);
+            Assert.Equal("11223344", kundeFactory.GetKundeInfo().telefon);
+
+            kundeFactory = new KundeFactory();
+            WithoutServer(() => Assert.False(kundeFactory.UpdateKunde(tmpKunde)));
+            Assert.Equal("UpdateKunde", kundeFactory.Error.Function);
+        }
+
+        [Fact]
         public void ChangeCount_CountsTheLicenceChangeToo()
         {
             Changes changes = new Changes();

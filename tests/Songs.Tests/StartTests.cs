@@ -38,5 +38,18 @@ namespace Songs.Tests
             Assert.Equal("Aarhus N", kunde.bynavn);
             Assert.Equal(new DateTime(2026, 6, 1), kunde.stamdatadato);
         }
+
+        [Fact]
+        public void ServerCustomerWithoutAPayment_IsStillRead()
+        {
+            Install("kor@test.example", "Hemmelig1");
+            Server("UPDATE kunder SET lastpayment=NULL WHERE kundeID=1");
+            KundeFactory kundeFactory = new KundeFactory();
+            Global.Kunde = kundeFactory.GetKundeInfo();
+
+            Assert.Equal("Kirkekoret", kundeFactory.GetServerkundeInfo().kundenavn);
+            kundeFactory.LoginUser();
+            Assert.Equal(new DateTime(2026, 11, 1), Global.Kunde.lastpayment);
+        }
     }
 }
