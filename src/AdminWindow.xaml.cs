@@ -340,15 +340,15 @@ namespace Songs
 
         private void FindCity()
         {
-            using (SQLiteFactory sqlFactory = new SQLiteFactory())
+            using (SQLiteFactory sqLiteFactory = new SQLiteFactory())
             {
-                sqlFactory.SetCommandText("SELECT * FROM PonrBy WHERE ponr=@ponr");
-                sqlFactory.AddParameter("ponr", txtPonr.Text);
-                sqlFactory.CreateReader();
+                sqLiteFactory.SetCommandText("SELECT * FROM PonrBy WHERE ponr=@ponr");
+                sqLiteFactory.AddParameter("ponr", txtPonr.Text);
+                sqLiteFactory.CreateReader();
 
-                if (sqlFactory.Reader.Read())
+                if (sqLiteFactory.Reader.Read())
                 {
-                    txtBynavn.Text = sqlFactory.Reader["bynavn"].ToString();
+                    txtBynavn.Text = sqLiteFactory.Reader["bynavn"].ToString();
                     txtKontakt.Focus();
                 }
                 else

@@ -148,19 +148,19 @@ namespace Songs.Factories
             List<PCnavn> resu = new List<PCnavn>();
             PCnavn pcnavn = null;
 
-            using (var sqLiteFactory = new SQLFactory())
+            using (var sqlFactory = new SQLFactory())
             {
-                sqLiteFactory.SetCommandText($"SELECT * FROM PCnavne WHERE kundeID=@kundeID ORDER BY pcnavn");
-                sqLiteFactory.AddParameter("kundeID", Global.Kunde.kundeID);
+                sqlFactory.SetCommandText($"SELECT * FROM PCnavne WHERE kundeID=@kundeID ORDER BY pcnavn");
+                sqlFactory.AddParameter("kundeID", Global.Kunde.kundeID);
 
-                sqLiteFactory.CreateReader();
+                sqlFactory.CreateReader();
 
-                while (sqLiteFactory.Reader.Read())
+                while (sqlFactory.Reader.Read())
                 {
                     pcnavn = new PCnavn();
-                    pcnavn.kundeID = Convert.ToInt32(sqLiteFactory.Reader["kundeID"]);
-                    pcnavn.pcnavn = sqLiteFactory.Reader["pcnavn"].ToString();
-                    pcnavn.IsEnabled = Convert.ToBoolean(sqLiteFactory.Reader["IsEnabled"]);
+                    pcnavn.kundeID = Convert.ToInt32(sqlFactory.Reader["kundeID"]);
+                    pcnavn.pcnavn = sqlFactory.Reader["pcnavn"].ToString();
+                    pcnavn.IsEnabled = Convert.ToBoolean(sqlFactory.Reader["IsEnabled"]);
 
                     resu.Add(pcnavn);
                 }
