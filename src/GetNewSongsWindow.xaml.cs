@@ -61,8 +61,8 @@ namespace Songs
                 int totalSongs = myDataFactory.CountSongs();
 
                 myWorker.ReportProgress(totalSongs, "Henter Sange...");
-                int numU = 0;
-                int numT = 0;
+                int sumtake = 0;
+                int take = 0;
                 int numberOfSongs = 0;
                 int lastSongID = 0;
                 List<Sang> theSongs = null;
@@ -94,10 +94,10 @@ namespace Songs
                     if (theGroup.IsEnabled)
                     {
                         numberOfSongs = myDataFactory.CountSongsInGroup(theGroup.gruppeID);
-                        numT = 0;
+                        take = 0;
                         lastSongID = 0;
 
-                        while (numT < numberOfSongs)
+                        while (take < numberOfSongs)
                         {
                             myWorker.ReportProgress(5, "Henter flere sange...");
                             theSongs = myDataFactory.GetSongs(theGroup.gruppeID, lastSongID);
@@ -150,10 +150,10 @@ namespace Songs
                                 mySQLiteFactory.SubmitChanges();
 
                             }
-                            numT = numT + theSongs.Count;
-                            numU = numU + theSongs.Count;
+                            take = take + theSongs.Count;
+                            sumtake = sumtake + theSongs.Count;
                             lastSongID = theSongs[theSongs.Count - 1].sangID;
-                            myWorker.ReportProgress(6, numU);
+                            myWorker.ReportProgress(6, sumtake);
                         }
                     }
                 }

@@ -218,7 +218,7 @@ namespace Songs
 
                         int take = 0;
                         int sumtake = 0;
-                        int hasTakenSongs = 0;
+                        int numberOfSongs = 0;
                         int lastSongID = 0;
                         List<Sang> mySange = null;
 
@@ -250,12 +250,12 @@ namespace Songs
                             }
                             if (myGruppe.IsEnabled == true)
                             {
-                                hasTakenSongs = myDatabase.CountSongsInGroup(myGruppe.gruppeID);
+                                numberOfSongs = myDatabase.CountSongsInGroup(myGruppe.gruppeID);
                                 take = 0;
                                 lastSongID = 0;
-                                while (take < hasTakenSongs)
+                                while (take < numberOfSongs)
                                 {
-                                    myWorker.ReportProgress(5, "Henter flere sange..."); ;
+                                    myWorker.ReportProgress(5, "Henter flere sange...");
                                     mySange = myDatabase.GetSongs(myGruppe.gruppeID, lastSongID);
                                     foreach (Sang mySang in mySange)
                                     {
