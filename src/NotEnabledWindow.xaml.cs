@@ -49,8 +49,8 @@ namespace Songs
 
         private void WriteText()
         {
-            StringBuilder strbMail = new StringBuilder("Det ser ud til, at der ikke er betalt abonnement for perioden");
-            txtFrom.Text = strbMail.Append(" fra " + Global.Kunde.lastpayment.ToString("dd-MM-yyyy")).ToString();
+            StringBuilder strbText = new StringBuilder("Det ser ud til, at der ikke er betalt abonnement for perioden");
+            txtFrom.Text = strbText.Append(" fra " + Global.Kunde.lastpayment.ToString("dd-MM-yyyy")).ToString();
             txtTo.Text = "til " + DateTime.Now.ToString("dd-MM-yyyy");
             txtLast.Text = "Sidste betaling: " + Global.Kunde.lastpayment.ToString("dd-MM-yyyy");
         }

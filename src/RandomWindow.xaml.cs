@@ -499,21 +499,16 @@ namespace Songs
         private void SetTimeSelect()
         {
             // Get curtime
-            int myModulo;
+            int myModulo = DateTime.Now.Minute % 5;
             int myMinuteindex;
 
+            if (myModulo == 0)
             {
-                var withBlock = DateTime.Now;
-                myModulo = withBlock.Minute % 5;
-                myMinuteindex = 0;
-                if (myModulo == 0)
-                {
-                    myMinuteindex = DateTime.Now.Minute;
-                }
-                else
-                {
-                    myMinuteindex = DateTime.Now.AddMinutes(5 - myModulo).Minute;
-                }
+                myMinuteindex = DateTime.Now.Minute;
+            }
+            else
+            {
+                myMinuteindex = DateTime.Now.AddMinutes(5 - myModulo).Minute;
             }
 
             // Convert to string

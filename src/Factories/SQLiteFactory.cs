@@ -39,7 +39,7 @@ namespace Songs.Factories
 
         public void AddParameter(string Name, SQLiteParameter theType, object Value)
         {
-            Command.Parameters.Add(new SQLiteParameter("@" + Name, (object)theType));
+            Command.Parameters.Add(new SQLiteParameter("@" + Name, theType));
             Command.Parameters["@" + Name].Value = Value;
         }
 
